@@ -1,0 +1,6 @@
+namespace Stalker_Mod_Manager {
+	public enum ModChoice {
+		Mod1,
+		Mod2,
+	}
+}

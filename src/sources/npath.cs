@@ -1,0 +1,20 @@
+using Nemerle.Builtins;
+using Nemerle.Core;
+
+namespace Stalker_Mod_Manager {
+	static class NPath {
+		public static string Combine(list<string> file) {
+			var combiner = new PathCombiner();
+			file.IterRight(combiner);
+			return combiner.Result;
+		}
+
+		sealed class PathCombiner : FunctionVoid<string> {
+			public string Result = "";
+
+			public override void apply_void(string part) {
+				Result = System.IO.Path.Combine(Result, part);
+			}
+		}
+	}
+}
