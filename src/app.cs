@@ -743,6 +743,12 @@ namespace Stalker_Mod_Manager
             }
         }
 
+        private static void ConfigureGame()
+        {
+            if (!ConfigureText(Encoding.GetEncoding(1251)))
+                Error("The game's fsgame.ltx was not recognised.");
+        }
+
         private static bool ConfigureText(Encoding encoding)
         {
             string path = Path.Combine(new GameDetector().GetGamePath(), "fsgame.ltx");

@@ -503,9 +503,9 @@ internal class MainForm : Form {
         foreach (var info in _app.GetModInfo()) AddMod(info);
     }
 
-    private static Nemerle.Builtins.Tuple<string, Nemerle.Builtins.Function<int, ModInfo, IComparable>>
+    private static Nemerle.Builtins.Tuple<string, Nemerle.Builtins.Function<Nemerle.Builtins.Tuple<int, ModInfo>, IComparable>>
             Column(string title, Func<int, ModInfo, IComparable> key) {
-        return new Nemerle.Builtins.Tuple<string, Nemerle.Builtins.Function<int, ModInfo, IComparable>>(
+        return new Nemerle.Builtins.Tuple<string, Nemerle.Builtins.Function<Nemerle.Builtins.Tuple<int, ModInfo>, IComparable>>(
                 title, new ModFunction<IComparable>(key));
     }
 

@@ -32,7 +32,7 @@ namespace Stalker_Mod_Manager {
             _mainText.Margin = new Padding(0, 0, 0, 11);
             _mainText.Size = new Size(266, 42);
             _mainText.TabIndex = 0;
-            _mainText.Text = Localizer.Strings.MainPriorityChoice;
+            _mainText.Text = Strings.MainPriorityChoice;
             Experience.MakeDialogMain(_mainText);
 
             _commandPanel.Controls.Add(_okButton);
@@ -46,7 +46,7 @@ namespace Stalker_Mod_Manager {
             _okButton.Location = new Point(241, 12);
             _okButton.Size = new Size(75, 23);
             _okButton.TabIndex = 0;
-            _okButton.Text = Localizer.Strings.GenericOK;
+            _okButton.Text = Strings.GenericOK;
             _okButton.UseVisualStyleBackColor = true;
             _okButton.Click += new System.EventHandler(_okButton_Click);
 
@@ -98,7 +98,7 @@ namespace Stalker_Mod_Manager {
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
 
-            Text = Localizer.Strings.TitlePriorityChoice;
+            Text = Strings.TitlePriorityChoice;
             Experience.MakeDialogBody(this);
 
             _commandPanel.ResumeLayout(false);

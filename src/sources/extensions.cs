@@ -23,6 +23,13 @@ namespace Stalker_Mod_Manager {
 		}
 	}
 
+	static class TextReaderExtension {
+		public static System.Collections.Generic.IEnumerable<string> Lines(this System.IO.TextReader reader) {
+			for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+				yield return line;
+		}
+	}
+
 	static class BitmapExtension {
 		public static System.Drawing.Bitmap Resize(this System.Drawing.Bitmap src, int width, int height) {
 			var target = new System.Drawing.Bitmap(width, height);

@@ -5,3 +5,4 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyDescription ("")]
 [assembly: AssemblyProduct ("smart mod manager")]
 [assembly: AssemblyVersion ("0.0.0.0")]
+[assembly: InternalsVisibleTo ("Tests")]

@@ -1,0 +1,9 @@
+namespace Stalker_Mod_Manager {
+
+// The items of MainForm's view drop-down, in their order.
+internal enum ViewModeSelection {
+    Icon,
+    Detailed,
+}
+
+}

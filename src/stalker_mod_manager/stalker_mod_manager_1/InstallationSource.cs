@@ -1,0 +1,6 @@
+namespace Stalker_Mod_Manager {
+  internal enum InstallationSource {
+    Archive,
+    Directory,
+  }
+}

@@ -1,0 +1,7 @@
+namespace Stalker_Mod_Manager {
+  internal enum Order {
+    None,
+    Ascending,
+    Descending,
+  }
+}
