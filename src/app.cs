@@ -255,9 +255,10 @@ namespace Stalker_Mod_Manager
                 metadata.Save(meta_dir);
 
                 CreatePatch(GetGamedataDir(modPath), srcPath, patch_dir, copy_dir);
+                return new MainForm.ModInfo(modName, true, metadata);
             }
 
-            return new MainForm.ModInfo(modName, true, metadata);
+            return null;
         }
 
         private static void Error(string msg)

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -18,14 +22,18 @@ sealed class Program : IDisposable {
 
     static Program() {
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+        // Mono's file dialog opens on the desktop folder and stops at a message where there is none.
+        Directory.CreateDirectory(Root);
+        Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Root);
     }
 
     public readonly string Dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
     public string Game { get { return Path.Combine(Dir, "game"); } }
     // What each dialog showed (its title and texts), in order; every one is answered and closed.
     public readonly List<string> Shown = new List<string>();
-    // The radio button that a dialog's answer checks before OK.
-    public string Choice;
+    // The answers to the dialogs that ask, in order: the radio button to check, or the folder or file to choose.
+    public readonly Queue<string> Choices = new Queue<string>();
+    public CultureInfo Culture = CultureInfo.GetCultureInfo("en-US");
 
     public Program() {
         CopyDir(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/game"), Game);
@@ -70,6 +78,7 @@ sealed class Program : IDisposable {
             Application.Idle -= idle;
             Application.ThreadException -= fault;
         });
+        thread.CurrentUICulture = Culture;
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         if (!thread.Join(TimeSpan.FromMinutes(2))) throw new TimeoutException("the program did not close");
@@ -82,10 +91,67 @@ sealed class Program : IDisposable {
         if (null != message) texts = texts.Concat(new[] { (string) message.GetValue(form, null) });
         Shown.Add(string.Join("\n", texts));
 
-        RadioButton radio = All<RadioButton>(form).FirstOrDefault(r => r.Text == Choice);
+        if (null != message) { form.Close(); return; }
+        string answer = Choices.Count > 0 ? Choices.Dequeue() : null;
+        object owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+        if (owner is FolderBrowserDialog) {  // Mono's folder dialog
+            ((FolderBrowserDialog) owner).SelectedPath = answer;
+            form.DialogResult = DialogResult.OK;
+            return;
+        }
+        if (owner is FileDialog) {  // Mono's file dialog: its file name box and Open button
+            Func<string, object> field = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            ((ComboBox) field("fileNameComboBox")).Text = answer;
+            ((Button) field("openSaveButton")).PerformClick();
+            return;
+        }
+        RadioButton radio = All<RadioButton>(form).FirstOrDefault(r => r.Text == answer);
         if (null != radio) radio.Checked = true;
-        Button ok = All<Button>(form).FirstOrDefault(b => b.Text == "OK");
-        if (null != ok && null == message) ok.PerformClick(); else form.Close();
+        All<Button>(form).First(b => b.Text == "OK").PerformClick();
+    }
+
+    // Install in the main window: the source dialog, then the folder or file dialog.
+    public void Install(MainForm main, string path, params string[] answers) {
+        Choices.Enqueue(Directory.Exists(path) ? Strings.InstallationSourceFormInstallationSourceDirectory
+                                               : Strings.InstallationSourceFormInstallationSourceArchive + " (*.zip, *.rar)");
+        Choices.Enqueue(path);
+        foreach (string answer in answers) Choices.Enqueue(answer);
+        Click(main, L10n.Strings[11]);
+    }
+
+    public static void Click(MainForm main, string button) {
+        All<ToolStrip>(main).Single().Items.Cast<ToolStripItem>().Single(item => item.Text == button).PerformClick();
+    }
+
+    public static void Click(Control control) {
+        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+    }
+
+    public static string[] Row(MainForm main, int index) {
+        return List(main).Items[index].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
+    }
+
+    public static readonly string[] ModActor = { "[actor]", "health = 2.0", "walk_accel = 16.0", "sprint = 1", "jump_speed = 6.0", "name = Меченый" };
+
+    // A mod folder: description.txt, an image larger than 256 px, gamedata/config/actor.ltx changing the game's
+    // (by default a line changed, one deleted, two inserted) and gamedata/config/new.ltx, which the game doesn't have.
+    public string MakeMod(string name, string[] actor = null, string newLtx = "[new]\n", string gamedata = "gamedata") {
+        string root = Path.Combine(Dir, "source", name);
+        string config = Path.Combine(root, gamedata, "config");
+        Directory.CreateDirectory(config);
+        File.WriteAllText(Path.Combine(root, "description.txt"), "name: " + name + "\nversion: 1.0\nauthor: Strelok\ndescription: Stronger actor\n");
+        using (var image = new Bitmap(512, 300)) image.Save(Path.Combine(root, "image.png"), ImageFormat.Png);
+        File.WriteAllLines(Path.Combine(config, "actor.ltx"), actor ?? ModActor, Encoding.GetEncoding(1251));
+        File.WriteAllText(Path.Combine(config, "new.ltx"), newLtx);
+        return root;
+    }
+
+    public string GameFile(string path) {
+        return Path.Combine(Game, "gamedata", path);
+    }
+
+    public string[] Messages(string caption) {
+        return Shown.Where(text => text.StartsWith(caption + "\n")).Select(text => text.Substring(caption.Length + 1)).ToArray();
     }
 
     public static IEnumerable<T> All<T>(Control root) where T : Control {
@@ -95,15 +161,12 @@ sealed class Program : IDisposable {
         }
     }
 
-    public static MainFormService Service(MainForm form) {
-        return (MainFormService) typeof(MainForm).GetField("_app", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-    }
-
     public static ListView List(MainForm form) {
         return All<ListView>(form).Single();
     }
 
     public void Dispose() {
+        File.Delete(Path.Combine(Application.StartupPath, "priorities.dat"));
         Environment.CurrentDirectory = Root;
         Directory.Delete(Dir, true);
     }

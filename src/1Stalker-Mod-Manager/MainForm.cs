@@ -239,7 +239,7 @@ internal class MainForm : Form {
                 Enabled = false;
 
                 var mod = _app.InstallMod(path);
-                AddMod(mod);
+                if (null != mod) AddMod(mod);
             } finally {
                 Enabled = true;
             }
