@@ -37,7 +37,7 @@ sealed class Program : IDisposable {
 
     public Program() {
         CopyDir(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/game"), Game);
-        Registry.SetValue(RegKey, "InstallPath", Game);
+        Register();
         Environment.CurrentDirectory = Dir;
         File.Delete(Path.Combine(Application.StartupPath, "priorities.dat"));
     }
@@ -48,6 +48,10 @@ sealed class Program : IDisposable {
             File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
         foreach (string dir in Directory.GetDirectories(from))
             CopyDir(dir, Path.Combine(to, Path.GetFileName(dir)));
+    }
+
+    public void Register() {
+        Registry.SetValue(RegKey, "InstallPath", Game);
     }
 
     public void Unregister() {
@@ -142,12 +146,20 @@ sealed class Program : IDisposable {
         File.WriteAllText(Path.Combine(root, "description.txt"), "name: " + name + "\nversion: 1.0\nauthor: Strelok\ndescription: Stronger actor\n");
         using (var image = new Bitmap(512, 300)) image.Save(Path.Combine(root, "image.png"), ImageFormat.Png);
         File.WriteAllLines(Path.Combine(config, "actor.ltx"), actor ?? ModActor, Encoding.GetEncoding(1251));
-        File.WriteAllText(Path.Combine(config, "new.ltx"), newLtx);
+        if (null != newLtx) File.WriteAllText(Path.Combine(config, "new.ltx"), newLtx);
         return root;
     }
 
     public string GameFile(string path) {
         return Path.Combine(Game, "gamedata", path);
+    }
+
+    // A mod as the program keeps it under mods/active: its meta/desc.xml alone.
+    public void Installed(string name, string version) {
+        string meta = Path.Combine(Dir, "mods", "active", name + " " + version, "meta");
+        Directory.CreateDirectory(meta);
+        File.WriteAllText(Path.Combine(meta, "desc.xml"), "<metas>\n<meta language=\"en\">\n<name>" + name + "</name>\n<author>Strelok</author>\n" +
+            "<description>Old times</description>\n<version>" + version + "</version>\n</meta>\n</metas>");
     }
 
     public string[] Messages(string caption) {
