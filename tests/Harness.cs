@@ -29,7 +29,7 @@ sealed class Program : IDisposable {
 
     public readonly string Dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
     public string Game { get { return Path.Combine(Dir, "game"); } }
-    // What each dialog showed (its title and texts), in order; every one is answered and closed.
+    // What each dialog showed (its title and the texts that can be seen), in order; every one is answered and closed.
     public readonly List<string> Shown = new List<string>();
     // The answers to the dialogs that ask, in order: the radio button to check, or the folder or file to choose.
     public readonly Queue<string> Choices = new Queue<string>();
@@ -91,7 +91,7 @@ sealed class Program : IDisposable {
 
     void Answer(Form form) {
         var message = form.GetType().GetProperty("UIAMessage", BindingFlags.NonPublic | BindingFlags.Instance);
-        var texts = new[] { form.Text }.Concat(All<Label>(form).Select(label => label.Text));
+        var texts = new[] { form.Text }.Concat(All<Label>(form).Where(label => label.ForeColor.A > 0).Select(label => label.Text));
         if (null != message) texts = texts.Concat(new[] { (string) message.GetValue(form, null) });
         Shown.Add(string.Join("\n", texts));
 

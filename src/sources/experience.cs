@@ -14,9 +14,9 @@ namespace Stalker_Mod_Manager {
 					? MakeFont(System.Drawing.SystemFonts.DialogFont, familyName: "Segoe UI")
 					: System.Drawing.SystemFonts.DialogFont;
 			_dialog_body_font = MakeFont(font, emSize: 9f);
-			_dialog_body_color = Color.FromArgb(0);
+			_dialog_body_color = Color.FromArgb(0, 0, 0);
 			_dialog_main_font = MakeFont(font, emSize: 12f);
-			_dialog_main_color = Color.FromArgb(0x003399);
+			_dialog_main_color = Color.FromArgb(0x00, 0x33, 0x99);
 		}
 
 		public static void MakeDialogBody(Control control) {
