@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -58,10 +59,24 @@ sealed class Program : IDisposable {
         Registry.LocalMachine.OpenSubKey(@"Software\GSC Game World\STALKER-SHOC", true).DeleteValue("InstallPath");
     }
 
-    // Runs App.Main on a thread of its own; once the main window idles, `steps` runs with it there, then it closes.
+    // Every start runs on one thread, kept for the windows: Mono's Windows Forms stall when their threads change.
+    static readonly BlockingCollection<Action> Ui = StartUi();
+
+    static BlockingCollection<Action> StartUi() {
+        var work = new BlockingCollection<Action>();
+        var thread = new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); });
+        thread.IsBackground = true;
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return work;
+    }
+
+    // Runs App.Main; once the main window idles, `steps` runs with it, then it closes.
     public void Run(Action<MainForm> steps) {
         Exception error = null;
-        var thread = new Thread(() => {
+        var closed = new ManualResetEventSlim();
+        Ui.Add(() => {
+            Thread.CurrentThread.CurrentUICulture = Culture;
             bool started = false;
             var handled = new HashSet<Form>();
             EventHandler idle = (s, e) => {
@@ -81,11 +96,9 @@ sealed class Program : IDisposable {
             try { App.Main(); } catch (Exception ex) { error = ex; }
             Application.Idle -= idle;
             Application.ThreadException -= fault;
+            closed.Set();
         });
-        thread.CurrentUICulture = Culture;
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        if (!thread.Join(TimeSpan.FromMinutes(2))) throw new TimeoutException("the program did not close");
+        if (!closed.Wait(TimeSpan.FromMinutes(1))) throw new TimeoutException("the program did not close");
         if (null != error) throw new Exception("the program failed", error);
     }
 
