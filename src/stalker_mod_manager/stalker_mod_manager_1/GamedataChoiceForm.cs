@@ -67,9 +67,10 @@ namespace Stalker_Mod_Manager {
       this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
       this.AutoScaleMode = AutoScaleMode.Font;
       this.AutoSize = true;
-      this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+      this.AutoSizeMode = AutoSizeMode.GrowOnly;
       this.BackColor = System.Drawing.SystemColors.Window;
       this.CancelButton = _cancelButton;
+      this.ClientSize = new System.Drawing.Size(260, 46);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
       this.StartPosition = FormStartPosition.CenterParent;
       this.Text = Strings.GamedataChoiceFormTitle;
