@@ -109,4 +109,17 @@ public class InstallTests {
             Assert.Single(Directory.GetDirectories(Path.Combine(program.Dir, "mods", "inactive")));
         }
     }
+
+    [Fact]
+    public void TellsWhenFsgameIsNotRecognised() {
+        using (var program = new Program()) {
+            string fsgame = Path.Combine(program.Game, "fsgame.ltx");
+            File.WriteAllText(fsgame, "$game_data$ = false| true| $fs_root$| gamedata\\\n");
+
+            program.Run(main => program.Install(main, program.MakeMod("Big Mod")));
+
+            Assert.Equal(new[] { "The game's fsgame.ltx was not recognised." }, program.Messages("Unknown error"));
+            Assert.Equal("$game_data$ = false| true| $fs_root$| gamedata\\\n", File.ReadAllText(fsgame));
+        }
+    }
 }
