@@ -40,10 +40,10 @@ sealed class Program : IDisposable {
         CopyDir(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/game"), Game);
         Register();
         Environment.CurrentDirectory = Dir;
-        File.Delete(Path.Combine(Application.StartupPath, "priorities.dat"));
+        File.Delete(Path.Combine(Application.StartupPath, "priorities.dat"));  // beside the exe: here the test host's
     }
 
-    public static void CopyDir(string from, string to) {
+    static void CopyDir(string from, string to) {
         Directory.CreateDirectory(to);
         foreach (string file in Directory.GetFiles(from))
             File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
