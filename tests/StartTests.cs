@@ -1,4 +1,7 @@
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Stalker_Mod_Manager;
 using Xunit;
 
@@ -7,11 +10,23 @@ public class StartTests {
     public void ListsTheModsAlreadyInstalled() {
         using (var program = new Program()) {
             program.Installed("Old Mod", "1.0");
+            program.Installed("Next Mod", "2.0");
 
-            string[] row = null;
-            program.Run(main => row = Program.Row(main, 0));
+            string[] row = null, left = null;
+            int selected = -1;
+            program.Run(main => {
+                row = Program.Row(main, 0);
+                ListView list = Program.List(main);
+                selected = list.SelectedItems.Count;
+                list.Items[1].Selected = true;
+                Program.Click(main, L10n.Strings[12]);
+                left = list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+            });
 
             Assert.Equal(new[] { "Old Mod", "1.0", "Strelok", "Old times", "enabled" }, row);
+            Assert.Equal(0, selected);
+            Assert.Equal(new[] { "Old Mod" }, left);
+            Assert.Equal(new[] { "Old Mod 1.0" }, Directory.GetDirectories(Path.Combine(program.Dir, "mods", "active")).Select(Path.GetFileName));
         }
     }
 

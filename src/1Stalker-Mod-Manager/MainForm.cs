@@ -370,7 +370,7 @@ internal class MainForm : Form {
 
             _uninstallModButton.Enabled = false;
             foreach (ListViewItem item in _modListView.Items) {
-                if (selected.Contains(item.Name)) item.Selected = true;
+                item.Selected = selected.Contains(item.Name);
             }
         } finally {
             _modListView.ResumeLayout();
