@@ -548,6 +548,8 @@ namespace Stalker_Mod_Manager
 
         private void ApplyPatches()
         {
+            if (!Directory.Exists(_activeModsDir)) Directory.CreateDirectory(_activeModsDir);
+
             GameDetector detector = new GameDetector();
             string srcDir = detector.GetSourcePath();
             string dstDir = detector.GetGameDataPath();

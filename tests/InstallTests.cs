@@ -92,19 +92,19 @@ public class InstallTests {
             File.WriteAllText(Path.Combine(nameless, "description.txt"), "name: ???\n");
 
             int rows = 0;
-            program.Run(main => {
+            program.Run(main => {  // on a fresh start: no mods/ yet
+                program.Install(main, nameless);
                 program.Install(main, mod);
                 program.Install(main, mod);
                 rows = Program.List(main).Items.Count;
                 Program.List(main).Items[0].Selected = true;
                 Program.Click(Program.All<CheckBox>(main).Single());
                 program.Install(main, mod);
-                program.Install(main, nameless);
             });
 
             Assert.Equal(1, rows);
-            Assert.Equal(new[] { "This mod is already installed.", "This mod is already installed, but is disabled.",
-                                 "You didn't specify the name of the mod." }, program.Messages("Unknown error"));
+            Assert.Equal(new[] { "You didn't specify the name of the mod.", "This mod is already installed.",
+                                 "This mod is already installed, but is disabled." }, program.Messages("Unknown error"));
             Assert.Empty(Directory.GetDirectories(Path.Combine(program.Dir, "mods", "active")));
             Assert.Single(Directory.GetDirectories(Path.Combine(program.Dir, "mods", "inactive")));
         }
