@@ -190,6 +190,10 @@ sealed class Program : IDisposable {
         return All<ListView>(form).Single();
     }
 
+    public static string[] Names(ListView list) {
+        return list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+    }
+
     public void Dispose() {
         File.Delete(Path.Combine(Application.StartupPath, "priorities.dat"));
         Environment.CurrentDirectory = Root;

@@ -21,10 +21,6 @@ public class ManageTests {
         program.Install(main, program.MakeMod("Other Mod", OtherActor, null));
     }
 
-    static string[] Names(ListView list) {
-        return list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
-    }
-
     static int Row(MainForm main, string name) {
         return Program.List(main).Items.Cast<ListViewItem>().First(item => item.Text == name).Index;
     }
@@ -65,7 +61,7 @@ public class ManageTests {
                 Assert.Equal(BothActor, Actor(program));
                 Program.List(main).Items[Row(main, "Big Mod")].Selected = true;
                 Program.Click(main, L10n.Strings[12]);
-                left = Names(Program.List(main));
+                left = Program.Names(Program.List(main));
             });
 
             Assert.Equal(new[] { "Other Mod" }, left);
@@ -139,13 +135,13 @@ public class ManageTests {
                 ToolStripComboBox mode = Program.All<ToolStrip>(main).Single().Items.OfType<ToolStripComboBox>().Single();
                 mode.SelectedIndex = (int) ViewModeSelection.Detailed;
                 views[0] = list.View;
-                orders[0] = Names(list);
+                orders[0] = Program.Names(list);
                 foreach (int i in new[] { 1, 2, 3 }) {
                     ClickColumn(list, 0);
-                    orders[i] = Names(list);
+                    orders[i] = Program.Names(list);
                 }
                 ClickColumn(list, 1);
-                orders[4] = Names(list);
+                orders[4] = Program.Names(list);
                 mode.SelectedIndex = (int) ViewModeSelection.Icon;
                 views[1] = list.View;
             });

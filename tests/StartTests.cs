@@ -15,12 +15,12 @@ public class StartTests {
             string[] row = null, left = null;
             int selected = -1;
             program.Run(main => {
-                row = Program.Row(main, 0);
                 ListView list = Program.List(main);
                 selected = list.SelectedItems.Count;
-                list.Items[1].Selected = true;
+                list.Items.Cast<ListViewItem>().Single(item => item.Text == "Next Mod").Selected = true;
                 Program.Click(main, L10n.Strings[12]);
-                left = list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+                left = Program.Names(list);
+                row = Program.Row(main, 0);
             });
 
             Assert.Equal(new[] { "Old Mod", "1.0", "Strelok", "Old times", "enabled" }, row);
