@@ -167,12 +167,12 @@ sealed class Program : IDisposable {
         return Path.Combine(Game, "gamedata", path);
     }
 
-    // A mod as the program keeps it under mods/active: its meta/desc.xml alone.
+    // A mod as the program keeps it under mods/active: its meta/desc.xml alone, with no whitespace between elements.
     public void Installed(string name, string version) {
         string meta = Path.Combine(Dir, "mods", "active", name + " " + version, "meta");
         Directory.CreateDirectory(meta);
-        File.WriteAllText(Path.Combine(meta, "desc.xml"), "<metas>\n<meta language=\"en\">\n<name>" + name + "</name>\n<author>Strelok</author>\n" +
-            "<description>Old times</description>\n<version>" + version + "</version>\n</meta>\n</metas>");
+        File.WriteAllText(Path.Combine(meta, "desc.xml"), "<metas><meta language=\"en\"><name>" + name + "</name><author>Strelok</author>" +
+            "<description>Old times</description><version>" + version + "</version></meta></metas>");
     }
 
     public string[] Messages(string caption) {

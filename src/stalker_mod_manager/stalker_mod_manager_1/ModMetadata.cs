@@ -157,16 +157,16 @@ namespace Stalker_Mod_Manager {
         if (XmlNodeType.Element == reader.NodeType) {
           switch (reader.Name) {
             case "author":
-              meta.Author = reader.ReadElementString();
+              meta.Author = reader.ReadString();
               break;
             case "description":
-              meta.Description = reader.ReadElementString();
+              meta.Description = reader.ReadString();
               break;
             case "name":
-              meta.Name = reader.ReadElementString();
+              meta.Name = reader.ReadString();
               break;
             case "version":
-              meta.Version = reader.ReadElementString();
+              meta.Version = reader.ReadString();
               break;
           }
         }
