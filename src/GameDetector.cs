@@ -15,11 +15,11 @@ namespace Stalker_Mod_Manager {
     }
 
     public Boolean CheckGame () {
-      String failErroMsg = Strings.GameDetectorReg + " " + _regKey + Path.DirectorySeparatorChar + _regPathValue;
+      String failErrorMsg = Strings.GameDetectorReg + " " + _regKey + Path.DirectorySeparatorChar + _regPathValue;
       String unavailableErrorMsg = Strings.GameDetectorWithoutSourceData;
       String val = GetPath();
       if (null == val) {
-        ErrorMsg(failErroMsg);
+        ErrorMsg(failErrorMsg);
         return false;
       }
       else {

@@ -68,7 +68,7 @@ namespace Stalker_Mod_Manager {
       _cancelButton.Location = new System.Drawing.Point(120, 11);
       _cancelButton.Size = new System.Drawing.Size(75, 23);
       _cancelButton.TabIndex = 3;
-      _cancelButton.Text = Strings.InstallationSourceFormCancell;
+      _cancelButton.Text = Strings.InstallationSourceFormCancel;
       _cancelButton.UseVisualStyleBackColor = true;
       _commandPanel.Controls.Add(_cancelButton);
       _commandPanel.Controls.Add(_okButton);

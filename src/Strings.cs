@@ -7,7 +7,7 @@ namespace Stalker_Mod_Manager {
     public const String GameDetectorTitle = "Game not found";
     public const String InstallationSourceFormInstallationSourceArchive = "Install from an archive";
     public const String InstallationSourceFormInstallationSourceDirectory = "Install from a directory";
-    public const String InstallationSourceFormCancell = "Cancel";
+    public const String InstallationSourceFormCancel = "Cancel";
     public const String InstallationSourceFormOK = "OK";
     public const String InstallationSourceFormTitle = "Installation source";
     public const String GamedataChoiceFormTitle = "Choose the gamedata folder";
