@@ -4,15 +4,13 @@ using System.Windows.Forms;
 using Nemerle.Builtins;
 
 namespace Stalker_Mod_Manager {
-  internal class ListViewHeader<T0> {
-    public ListViewHeader (ListView list_view, Nemerle.Builtins.Tuple<String, Function<T0, IComparable>>[] columns, Function<T0, Int32> indexer) {
-      Function<T0, IComparable>[] converters = new Function<T0, IComparable>[columns.Length];
+  internal class ListViewHeader<T> {
+    public ListViewHeader (ListView list_view, Nemerle.Builtins.Tuple<String, Function<T, IComparable>>[] columns, Function<T, Int32> indexer) {
+      Function<T, IComparable>[] converters = new Function<T, IComparable>[columns.Length];
       for (Int32 i = 0; i != columns.Length; i = i + 1) {
-        String text = columns[i].Field0;
-        Function<T0, IComparable> converter = columns[i].Field1;
-        converters[i] = converter;
+        converters[i] = columns[i].Field1;
         ColumnHeader column = new ColumnHeader();
-        column.Text = text;
+        column.Text = columns[i].Field0;
         list_view.Columns.Add(column);
       }
       _sorter = new Sorter(converters, indexer);
@@ -29,19 +27,18 @@ namespace Stalker_Mod_Manager {
     }
 
     private class Sorter : IComparer {
-      public Sorter (Function<T0, IComparable>[] converters, Function<T0, Int32> indexer) {
+      public Sorter (Function<T, IComparable>[] converters, Function<T, Int32> indexer) {
         _converters = converters;
         _indexer = indexer;
       }
 
-      private readonly Function<T0, IComparable>[] _converters;
-      private readonly Function<T0, Int32> _indexer;
+      private readonly Function<T, IComparable>[] _converters;
+      private readonly Function<T, Int32> _indexer;
       private Order _order = Order.None;
       private Int32 _index = 0;
 
       public void Click (Int32 index) {
-        Int32 k_index = index;
-        if (k_index == _index) {
+        if (index == _index) {
           _order = NextOrder(_order);
         }
         else {
@@ -51,24 +48,19 @@ namespace Stalker_Mod_Manager {
       }
 
       public Int32 Compare (Object o1, Object o2) {
-        T0 item1 = (T0)((ListViewItem)o1).Tag;
-        T0 item2 = (T0)((ListViewItem)o2).Tag;
-        Function<T0, IComparable> converter = _converters[_index];
-        Int32 ret_val;
+        T item1 = (T)((ListViewItem)o1).Tag;
+        T item2 = (T)((ListViewItem)o2).Tag;
+        Function<T, IComparable> converter = _converters[_index];
         switch (_order) {
           case Order.None:
-            ret_val = checked(_indexer.apply(item1) - _indexer.apply(item2));
-            break;
+            return checked(_indexer.apply(item1) - _indexer.apply(item2));
           case Order.Ascending:
-            ret_val = converter.apply(item1).CompareTo(converter.apply(item2));
-            break;
+            return converter.apply(item1).CompareTo(converter.apply(item2));
           case Order.Descending:
-            ret_val = converter.apply(item2).CompareTo(converter.apply(item1));
-            break;
+            return converter.apply(item2).CompareTo(converter.apply(item1));
           default:
             throw new Nemerle.Core.MatchFailureException();
         }
-        return ret_val;
       }
 
       private static Order NextOrder (Order order) {
