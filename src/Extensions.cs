@@ -4,22 +4,20 @@ using Nemerle.Core;
 namespace Stalker_Mod_Manager {
 	static class ArrayExtension {
 		public static bool Contains<T>(this T[] sup, T[] sub) where T : System.IEquatable<T> {
-			bool result;
 			if (sup.Length >= sub.Length) {
-				var l1 = sup.Length - sub.Length;
+				var lastStart = sup.Length - sub.Length;
 				int i = 0;
 				bool done = false;
-				while (!done && (i <= l1)) {
+				while (!done && (i <= lastStart)) {
 					int j;
 					for (j = 0; (j != sub.Length) && sup[i + j].Equals(sub[j]); j += 1) {}
 					if (j == sub.Length)
 						done = true;
 					i += 1;
 				}
-				result = done;
+				return done;
 			} else
-				result = false;
-			return result;
+				return false;
 		}
 	}
 
@@ -51,9 +49,9 @@ namespace Stalker_Mod_Manager {
 			}
 		}
 
-		public static option<TResult> Find<TFirstSublist, TResult>(this list<TFirstSublist> l, Function<TFirstSublist, option<TResult>> f) {
+		public static option<TResult> Find<T, TResult>(this list<T> l, Function<T, option<TResult>> f) {
 			while (true) {
-				var cons = l as list<TFirstSublist>.Cons;
+				var cons = l as list<T>.Cons;
 				if (cons == null)
 					return option<TResult>.None._N_constant_object;
 				var r = f.apply(cons.hd);
