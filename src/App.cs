@@ -343,7 +343,7 @@ namespace Stalker_Mod_Manager
             System.Collections.ArrayList lines = new System.Collections.ArrayList();
             using (StreamReader reader = new StreamReader(path, Encoding.GetEncoding(1251)))
             {
-                foreach (string line in TextReaderExtension.Lines(reader)) lines.Add(line);
+                foreach (string line in reader.Lines()) lines.Add(line);
             }
             return lines;
         }
@@ -381,7 +381,7 @@ namespace Stalker_Mod_Manager
                 using (StreamWriter writer = new StreamWriter(patch))
                 {
                     writer.WriteLine("replace");
-                    foreach (string line in TextReaderExtension.Lines(reader)) writer.WriteLine(line);
+                    foreach (string line in reader.Lines()) writer.WriteLine(line);
                 }
             }
         }
@@ -454,7 +454,7 @@ namespace Stalker_Mod_Manager
         {
             ModMetadata.Meta meta = new ModMetadata.Meta();
 
-            foreach (string line in TextReaderExtension.Lines(reader))
+            foreach (string line in reader.Lines())
             {
                 Tuple<string, string> field = SplitLine(line);
                 switch (field.Item1)
@@ -704,7 +704,7 @@ namespace Stalker_Mod_Manager
                     if (insertedLines.Contains(num))
                     {
                         string[] existing = insertedLines[num];
-                        if (!ArrayExtension.Contains<string>(inserted, existing) && !ArrayExtension.Contains<string>(existing, inserted))
+                        if (!inserted.Contains(existing) && !existing.Contains(inserted))
                         {
                             string[] merged = new string[inserted.Length + existing.Length];
                             inserted.CopyTo(merged, 0);
@@ -725,7 +725,7 @@ namespace Stalker_Mod_Manager
             {
                 int count = 0;
 
-                foreach (string line in TextReaderExtension.Lines(reader))
+                foreach (string line in reader.Lines())
                 {
                     if (changeList.insertions.Contains(count))
                         foreach (string inserted in changeList.insertions[count]) writer.WriteLine(inserted);
@@ -766,7 +766,7 @@ namespace Stalker_Mod_Manager
                 if (is_configured)
                 {
                     lines.Add(firstLine);
-                    foreach (string line in TextReaderExtension.Lines(reader))
+                    foreach (string line in reader.Lines())
                     {
                         List<string> tokens = ParseLine(line);
                         if (tokens.Count > 0 && tokens[0] == "$game_data$")
