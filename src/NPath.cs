@@ -3,9 +3,9 @@ using Nemerle.Core;
 
 namespace Stalker_Mod_Manager {
 	static class NPath {
-		public static string Combine(list<string> file) {
+		public static string Combine(list<string> parts) {
 			var combiner = new PathCombiner();
-			file.IterRight(combiner);
+			parts.IterRight(combiner);
 			return combiner.Result;
 		}
 
