@@ -1,5 +1,4 @@
 using Nemerle.Collections;
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -23,14 +22,13 @@ namespace Stalker_Mod_Manager {
         }
 
         public void Load(TextReader reader) {
-            Func<string> next_line = () => reader.ReadLine();
             _ordering.Clear();
-            for (var i = int.Parse(next_line()); 0 < i; i -= 1) {
-                var mod = next_line();
-                var count = int.Parse(next_line());
+            for (var i = int.Parse(reader.ReadLine()); 0 < i; i -= 1) {
+                var mod = reader.ReadLine();
+                var count = int.Parse(reader.ReadLine());
                 var adjacency = new Hashtable<string, System.Object>(count);
                 for (var j = count; 0 < j; j -= 1)
-                    adjacency.Add(next_line(), null);
+                    adjacency.Add(reader.ReadLine(), null);
                 _ordering.Add(mod, adjacency);
             }
         }
