@@ -81,7 +81,7 @@ namespace Stalker_Mod_Manager {
         writer.Indentation = 1;
         WriteXml(writer);
       }
-      if (true == _imageIsNotProcessed) {
+      if (_imageIsNotProcessed) {
         _imageIsNotProcessed = false;
         String to = Path.Combine(dir, _imgName);
         using (Bitmap bmp = new Bitmap(_imagePath)) {
