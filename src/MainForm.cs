@@ -68,7 +68,7 @@ internal class MainForm : Form {
         _mainSplit.Location = new Point(0, 25);
         _mainSplit.Panel1.Controls.Add(_modListView);
         _mainSplit.Panel2.Controls.Add(_modPropertiesPanel);
-        _mainSplit.Size = new Size(600, 450);
+        _mainSplit.Size = new Size(width, 450);
         _mainSplit.SplitterDistance = 340;
         _mainSplit.TabIndex = 0;
 
